@@ -1,4 +1,3 @@
-using GalveLix.Features.Localize;
 using GalveLix.Helpers;
 using GalveLix.Resx;
 using Newtonsoft.Json;

@@ -2,7 +2,6 @@ using System;
 using System.Net.Http;
 using System.Web;
 using Newtonsoft.Json;
-using GalveLix.DTO;
 using GalveLix.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

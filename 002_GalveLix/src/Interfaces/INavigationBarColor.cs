@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace GalveLix.Interfaces
+{
+  public interface INavigationBarColor
+  {
+    void SetStatusBarColor(Color color);
+  }
+}
