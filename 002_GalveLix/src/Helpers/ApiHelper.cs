@@ -31,6 +31,12 @@ namespace GalveLix.Helpers
     public static string API_GET_ABOUT;
     public static string API_GET_HELP;
 
+    /// <summary>
+    /// The single sign-on page: {0} the address it redirects to with the code, {1} the state, {2}
+    /// the user's email as a hint.
+    /// </summary>
+    public static string SSO_AUTHORIZE;
+
     private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
     private static Uri baseUri;
 
@@ -39,6 +45,7 @@ namespace GalveLix.Helpers
       baseUri = string.IsNullOrEmpty(url) ? null : new Uri(url.EndsWith("/") ? url : url + "/");
       API_GET_ABOUT = baseUri + "about?businessUnitId={0}&countryId={1}&languageId={2}";
       API_GET_HELP = baseUri + "help/{0}";
+      SSO_AUTHORIZE = baseUri + "sso/authorize?redirect_uri={0}&state={1}&login_hint={2}";
     }
 
     public static void SignIn(string email, string password, ApiCallback callback)

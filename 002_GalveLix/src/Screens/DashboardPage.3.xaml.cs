@@ -10,7 +10,6 @@ using Xamarin.Forms.Shapes;
 
 namespace GalveLix.Screens
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class DashboardPage : BaseContentPage
 	{
 		private Grid PageLayout;
@@ -118,7 +117,7 @@ namespace GalveLix.Screens
 
 			var settingsOptionsFrame = new Style(typeof(Frame));
 			settingsOptionsFrame.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(0d) });
-			settingsOptionsFrame.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(0d) });
+			settingsOptionsFrame.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(0d) });
 			settingsOptionsFrame.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = ThemeHelper.PrimaryDarkColor });
 			settingsOptionsFrame.Setters.Add(new Setter { Property = Frame.CornerRadiusProperty, Value = 8f });
 			settingsOptionsFrame.Setters.Add(new Setter { Property = Frame.HasShadowProperty, Value = true });
@@ -158,7 +157,7 @@ namespace GalveLix.Screens
 			};
 			resources.Add("iOSTabItemTextStateNoIconStyleConverter", tabItemTextStateNoIconStyleConverter);
 
-			var tabItemTemplate = new DataTemplate(LoadTabItemTemplate);
+			var tabItemTemplate = new DataTemplate(LoadDataTemplate);
 			resources.Add("iOSTabItemTemplate", tabItemTemplate);
 
 			var tabControlStyle = new Style(typeof(TabControl)) { Class = "iOSTabControlStyle" };

@@ -38,6 +38,8 @@ namespace GalveLix.Screens
 
         int tabItemHeight = 48;
 
+        private static readonly int daysPeriodOfLastNotifications = 90;
+
         public DashboardPage()
         {
             InitCommon();

@@ -13,8 +13,11 @@ namespace GalveLix.Screens.Quizwanie
 {
     public partial class RankingView : ContentView
     {
-        private sealed partial class RankingCellTemplate
+        private sealed partial class GlobalRankingItemTemplate
         {
+		internal RankingView root;
+		internal object[] parentValues;
+
 		/// <summary>
 		/// Builds one ranking row by hand: a padded grid holding an outline frame, an inner filled
 		/// frame and a four-column grid for position, name block, star and points.

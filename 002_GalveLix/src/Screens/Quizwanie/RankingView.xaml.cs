@@ -17,6 +17,7 @@ namespace GalveLix.Screens.Quizwanie
         public RankingView()
         {
             InitializeComponent();
+            InitTabs();
         }
 
         /// <summary>
@@ -29,7 +30,7 @@ namespace GalveLix.Screens.Quizwanie
             var resources = new ResourceDictionary();
 
             var imageContainerStyle = new Style(typeof(Frame));
-            imageContainerStyle.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(4, 4, 0, 4) });
+            imageContainerStyle.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(4, 4, 0, 4) });
             imageContainerStyle.Setters.Add(new Setter { Property = Frame.CornerRadiusProperty, Value = 0f });
             imageContainerStyle.Setters.Add(new Setter { Property = Frame.HasShadowProperty, Value = false });
             imageContainerStyle.Setters.Add(new Setter { Property = VisualElement.HeightRequestProperty, Value = 64d });
@@ -45,7 +46,7 @@ namespace GalveLix.Screens.Quizwanie
             var buttonFrame = new Style(typeof(Frame));
             buttonFrame.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(0) });
             buttonFrame.Setters.Add(new Setter { Property = VisualElement.HeightRequestProperty, Value = 48d });
-            buttonFrame.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(0) });
+            buttonFrame.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(0) });
             buttonFrame.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = ThemeHelper.AccentColor });
             buttonFrame.Setters.Add(new Setter { Property = View.HorizontalOptionsProperty, Value = LayoutOptions.CenterAndExpand });
             buttonFrame.Setters.Add(new Setter { Property = Frame.CornerRadiusProperty, Value = 4f });
