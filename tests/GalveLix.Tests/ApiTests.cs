@@ -221,9 +221,9 @@ namespace GalveLix.Tests
         }
       }));
 
-      Assert.Equal("http://127.0.0.1:5080/", resolver.ResolveVersion(new Version("1.4.2")).Result.Url);
-      Assert.Equal("http://127.0.0.1:5081/", resolver.ResolveVersion(new Version("2.0")).Result.Url);
-      Assert.Null(resolver.ResolveVersion(new Version("0.9")).Result);
+      Assert.Equal("http://127.0.0.1:5080/", resolver.ResolveVersion(new System.Version("1.4.2")).Result.Url);
+      Assert.Equal("http://127.0.0.1:5081/", resolver.ResolveVersion(new System.Version("2.0")).Result.Url);
+      Assert.Null(resolver.ResolveVersion(new System.Version("0.9")).Result);
     }
 
     [Fact]
