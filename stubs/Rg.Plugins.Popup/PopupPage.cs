@@ -17,6 +17,12 @@ namespace Rg.Plugins.Popup.Pages
             set { SetValue(CloseWhenBackgroundIsClickedProperty, value); }
         }
 
+        /// <summary>Hardware back: not handled by the popup itself, so the popup stack closes it.</summary>
+        protected override bool OnBackButtonPressed()
+        {
+            return false;
+        }
+
         /// <summary>The user tapped outside the popup: pops it when OnBackgroundClicked says so.</summary>
         public bool SendBackgroundClick()
         {
