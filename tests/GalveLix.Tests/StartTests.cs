@@ -183,6 +183,8 @@ namespace GalveLix.Tests
 
       var pinned = Run("tap Settings", "pick defaultCategoryPicker 1");
       Assert.Contains("Default category  (Kitchen)", pinned);
+      var defaultCategory = Assert.Single(Helpers.Settings.DefaultCategory.DefaultCategories);
+      Assert.Equal(("Kitchen", 1, 1), (defaultCategory.category.Name, defaultCategory.BusinessUnitId, defaultCategory.CountryId));
       phone.Run("wait 300");
       Assert.Equal("stack: NavigationPage[DashboardPage > CategoryPage]", Stack(Start()));
 
@@ -260,6 +262,43 @@ namespace GalveLix.Tests
       Assert.Equal("stack: NavigationPage[DashboardPage > QuizDashboard > QuizSettingsPage]", Stack(Run("type nicknameInput Anna Nowa", "tap btnChange", "wait 300")));
       Run("tap changeAvatarBtn/btn", "wait 300");
       Assert.Contains("ChangeAvatarPage", Stack(phone.Screen()));
+    }
+
+    [Fact]
+    public void ChangeAvatarWrapsAroundAndSaves()
+    {
+      Start();
+      SignIn();
+      Run("tap Quiz", "tap btnSettings", "tap changeAvatarBtn/btn", "wait 300");
+
+      Assert.Contains("currentAvatar: http://127.0.0.1:5080/img/avatar-f1.png", phone.Screen());
+      Assert.Contains("currentAvatar: http://127.0.0.1:5080/img/avatar-f2.png", phone.Run("tap arrowPrev"));
+      Assert.Contains("currentAvatar: http://127.0.0.1:5080/img/avatar-f1.png", phone.Run("tap arrowNext"));
+      Assert.Contains("currentAvatar: http://127.0.0.1:5080/img/avatar-m1.png", phone.Run("tap typeMale"));
+
+      Assert.Contains("QuizSettingsPage]", Stack(Run("tap confirmBtn", "wait 300")));
+      Assert.Equal(1, Helpers.QuizHelper.User.AvatarId);
+    }
+
+    [Fact]
+    public async Task FailedRequestsOfferRetrySignInAgainOrShowTheGenericError()
+    {
+      Start();
+      SignIn();
+
+      await server.StopAsync();
+      var offline = phone.Run("refresh categoryList");
+      Assert.Contains("The server cannot be reached", offline);
+      Assert.Contains("[Retry]", offline);
+
+      // The new backend knows no session: the retry signs in again by itself and loads.
+      server = ApiServer.Server.Create("http://127.0.0.1:5080");
+      await server.StartAsync();
+      var retried = Run("answer Retry", "wait 500");
+      Assert.DoesNotContain("ALERT", retried);
+      Assert.Contains("Kuchnia", retried);
+
+      Assert.Contains("Something went wrong", Run("open {\"NotificationId\":\"99\"}", "wait 300"));
     }
 
     [Fact]
