@@ -82,7 +82,13 @@ namespace MellaTec.Device
 
         public IReadOnlyList<string> Log
         {
-            get { lock (log) { return log.ToArray(); } }
+            get
+            {
+                lock (log)
+                {
+                    return log.ToArray();
+                }
+            }
         }
 
         public static Phone Launch(string appPath = null, PhoneOptions options = null)
@@ -338,12 +344,19 @@ namespace MellaTec.Device
                     {
                         foreach (var popup in PopupNavigation.Instance.PopupStack.Reverse().ToList())
                         {
-                            try { PopupNavigation.Instance.RemovePageAsync(popup, false); }
-                            catch (Exception) { }
+                            try
+                            {
+                                PopupNavigation.Instance.RemovePageAsync(popup, false);
+                            }
+                            catch (Exception)
+                            {
+                            }
                         }
                     }, 5000);
                 }
-                catch (Exception) { }
+                catch (Exception)
+                {
+                }
                 looper.Quit();
                 looper = null;
             }
@@ -393,7 +406,10 @@ namespace MellaTec.Device
         {
             if (priority >= LogPriority.Info)
             {
-                lock (log) { log.Add($"{priority.ToString()[0]}/{tag}: {message}"); }
+                lock (log)
+                {
+                    log.Add($"{priority.ToString()[0]}/{tag}: {message}");
+                }
             }
             if (options.EchoLog && (priority >= LogPriority.Info || options.Verbose))
             {

@@ -307,7 +307,8 @@ namespace GalveLix.Tests
       Start();
       SignIn();
 
-      var opened = Run("open {\"QuizChallengeId\":\"3\",\"BusinessUnitId\":\"1\",\"CountryId\":\"1\",\"Status\":\"YourTurn\"}", "wait 500");
+      // The dashboard went away and came back, so it subscribed again: still one quiz opens.
+      var opened = Run("row categoryList 0", "back", "open {\"QuizChallengeId\":\"3\",\"BusinessUnitId\":\"1\",\"CountryId\":\"1\",\"Status\":\"YourTurn\"}", "wait 500");
       Assert.Equal("stack: NavigationPage[DashboardPage > QuizDashboard > ChallengePage]", Stack(opened));
 
       Start(tablet: true);

@@ -162,7 +162,7 @@ namespace GalveLix.Screens
             MessagingCenter.Unsubscribe<App, int>(this, "OpenNotification");
             MessagingCenter.Unsubscribe<App>(this, "NewNotificationArrived");
             MessagingCenter.Unsubscribe<NotificationPopup>(this, "NotificationRead");
-            MessagingCenter.Unsubscribe<App>(this, "OpenQuizChallengeNotification");
+            MessagingCenter.Unsubscribe<App, QuizChallengeData>(this, "OpenQuizChallengeNotification");
         }
 
         private void NotificationRead()

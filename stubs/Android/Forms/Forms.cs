@@ -30,8 +30,13 @@ namespace Xamarin.Forms
 #pragma warning restore CS0618
             foreach (var name in activity.GetType().Assembly.GetReferencedAssemblies())
             {
-                try { Assembly.Load(name); }
-                catch (Exception) { }
+                try
+                {
+                    Assembly.Load(name);
+                }
+                catch (Exception)
+                {
+                }
             }
             Device.PlatformServices = new AndroidPlatformServices(activity, looper);
             var metrics = activity.Resources.DisplayMetrics;

@@ -87,9 +87,18 @@ namespace Android.OS
             {
                 Post(() =>
                 {
-                    try { action(); }
-                    catch (Exception e) { error = e; }
-                    finally { done.Set(); }
+                    try
+                    {
+                        action();
+                    }
+                    catch (Exception e)
+                    {
+                        error = e;
+                    }
+                    finally
+                    {
+                        done.Set();
+                    }
                 });
                 while (!done.Wait(100))
                 {
@@ -212,7 +221,10 @@ namespace Android.OS
                 }
                 finally
                 {
-                    lock (gate) { running--; }
+                    lock (gate)
+                    {
+                        running--;
+                    }
                 }
             }
         }

@@ -26,12 +26,21 @@ namespace Android.Util
 
         public static IReadOnlyList<string> Entries
         {
-            get { lock (entries) { return entries.ToArray(); } }
+            get
+            {
+                lock (entries)
+                {
+                    return entries.ToArray();
+                }
+            }
         }
 
         public static void Clear()
         {
-            lock (entries) { entries.Clear(); }
+            lock (entries)
+            {
+                entries.Clear();
+            }
         }
 
         public static int Verbose(string tag, string msg) => Write(LogPriority.Verbose, tag, msg);
@@ -46,7 +55,10 @@ namespace Android.Util
         {
             if (priority >= LogPriority.Info)
             {
-                lock (entries) { entries.Add($"{priority.ToString()[0]}/{tag}: {msg}"); }
+                lock (entries)
+                {
+                    entries.Add($"{priority.ToString()[0]}/{tag}: {msg}");
+                }
             }
             Written?.Invoke(priority, tag, msg);
             return msg?.Length ?? 0;
