@@ -16,6 +16,12 @@ namespace MellaTec.Droid
             public const int Toolbar = 0x7f030001;
         }
 
+        public partial class Raw
+        {
+            public const int confirm_button = 0x7f050000;
+            public const int default_button = 0x7f050001;
+        }
+
         public partial class Style
         {
             public const int MainTheme = 0x7f040000;

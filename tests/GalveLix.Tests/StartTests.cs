@@ -230,6 +230,7 @@ namespace GalveLix.Tests
 
       Assert.Contains("ChallengePage", Stack(Run("tap randomGameBtn/btn", "wait 300")));
       Assert.Contains("CHOOSE A CATEGORY", phone.Screen());
+      Assert.Contains(phone.Log, line => line.Contains("Playing raw resource 0x7f050001"));
 
       phone.Run("back");
       Run("tap findGameBtn/btn", "type search piot", "wait 800");
