@@ -1,9 +1,6 @@
-using System.Linq;
 using FFImageLoading.Forms;
 using GalveLix.Models;
 using GalveLix.Resx;
-using Rg.Plugins.Popup.Pages;
-using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 
 namespace GalveLix.Helpers.Controls
@@ -12,13 +9,12 @@ namespace GalveLix.Helpers.Controls
   /// Asks whether to challenge the chosen user. Confirmed, the invitation is sent; once the
   /// server has it the popup closes and "invitationSentFromPopup" is sent.
   /// </summary>
-  public class ChallengeInvitationPopup : PopupPage
+  public class ChallengeInvitationPopup : QuizPopupPage
   {
     private readonly Page page;
     private readonly QuizUser user;
 
     private readonly CachedImage avatar;
-    private readonly Label question;
     private readonly Button confirmButton;
     private readonly Button cancelButton;
 
@@ -26,7 +22,6 @@ namespace GalveLix.Helpers.Controls
     {
       this.page = page;
       this.user = user;
-      BackgroundColor = Color.FromRgba(0, 0, 0, 0.6);
 
       avatar = new CachedImage
       {
@@ -36,57 +31,13 @@ namespace GalveLix.Helpers.Controls
         HorizontalOptions = LayoutOptions.Center,
         BackgroundColor = Color.Transparent
       };
-      question = new Label
-      {
-        Text = string.Format(AppResources.ChallengeInvitationQuestion, user.Nickname),
-        FontSize = 18,
-        FontFamily = ThemeHelper.QuizFont,
-        TextColor = Color.White,
-        HorizontalTextAlignment = TextAlignment.Center
-      };
-      confirmButton = new Button
-      {
-        Text = AppResources.Invite,
-        FontFamily = ThemeHelper.QuizBoldFont,
-        TextColor = Color.White,
-        BackgroundColor = ThemeHelper.QuizPinkColor,
-        HorizontalOptions = LayoutOptions.FillAndExpand
-      };
+      confirmButton = CreateButton(AppResources.Invite, ThemeHelper.QuizPinkColor, LayoutOptions.FillAndExpand);
       confirmButton.Clicked += (s, e) => SendInvitation();
-      cancelButton = new Button
-      {
-        Text = AppResources.Cancel,
-        FontFamily = ThemeHelper.QuizBoldFont,
-        TextColor = Color.White,
-        BackgroundColor = ThemeHelper.QuizPrimaryDarkColor,
-        HorizontalOptions = LayoutOptions.FillAndExpand
-      };
+      cancelButton = CreateButton(AppResources.Cancel, ThemeHelper.QuizPrimaryDarkColor, LayoutOptions.FillAndExpand);
       cancelButton.Clicked += (s, e) => Close();
 
-      Content = new Frame
-      {
-        Margin = new Thickness(24),
-        Padding = new Thickness(16),
-        CornerRadius = 16,
-        HasShadow = true,
-        BackgroundColor = ThemeHelper.QuizDarkCrimsonColor,
-        VerticalOptions = LayoutOptions.Center,
-        Content = new StackLayout
-        {
-          Spacing = 16,
-          Children =
-          {
-            avatar,
-            question,
-            new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 12, Children = { cancelButton, confirmButton } }
-          }
-        }
-      };
-    }
-
-    public void Show(bool animate = true)
-    {
-      PopupNavigation.Instance.PushAsync(this, animate);
+      SetCard(avatar, CreateText(string.Format(AppResources.ChallengeInvitationQuestion, user.Nickname)),
+        new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 12, Children = { cancelButton, confirmButton } });
     }
 
     /// <summary>
@@ -119,14 +70,6 @@ namespace GalveLix.Helpers.Controls
           }
         });
       });
-    }
-
-    private void Close()
-    {
-      if (PopupNavigation.Instance.PopupStack.Contains(this))
-      {
-        PopupNavigation.Instance.RemovePageAsync(this);
-      }
     }
   }
 }

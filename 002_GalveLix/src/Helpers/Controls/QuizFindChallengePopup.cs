@@ -1,8 +1,6 @@
-using System.Linq;
 using GalveLix.Models;
 using GalveLix.Resx;
 using GalveLix.Screens.Quizwanie;
-using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 
@@ -12,53 +10,23 @@ namespace GalveLix.Helpers.Controls
   /// Shown while the server looks for a random opponent; the challenge it finds opens in a
   /// ChallengePage.
   /// </summary>
-  public class QuizFindChallengePopup : PopupPage
+  public class QuizFindChallengePopup : QuizPopupPage
   {
     private readonly Page page;
-
-    private readonly Label info;
 
     public QuizFindChallengePopup(Page page)
     {
       this.page = page;
-      BackgroundColor = Color.FromRgba(0, 0, 0, 0.6);
       CloseWhenBackgroundIsClicked = false;
-
-      info = new Label
-      {
-        Text = AppResources.LookingForOpponent,
-        FontSize = 18,
-        FontFamily = ThemeHelper.QuizFont,
-        TextColor = Color.White,
-        HorizontalTextAlignment = TextAlignment.Center
-      };
-
-      Content = new Frame
-      {
-        Margin = new Thickness(24),
-        Padding = new Thickness(16),
-        CornerRadius = 16,
-        HasShadow = true,
-        BackgroundColor = ThemeHelper.QuizDarkCrimsonColor,
-        VerticalOptions = LayoutOptions.Center,
-        Content = new StackLayout
-        {
-          Spacing = 16,
-          Children =
-          {
-            new ActivityIndicator { IsRunning = true, Color = ThemeHelper.QuizPinkColor, HorizontalOptions = LayoutOptions.Center },
-            info
-          }
-        }
-      };
+      SetCard(new ActivityIndicator { IsRunning = true, Color = ThemeHelper.QuizPinkColor, HorizontalOptions = LayoutOptions.Center },
+        CreateText(AppResources.LookingForOpponent));
     }
 
     /// <summary>
-    /// Shows the popup and starts looking for an opponent.
+    /// Starts looking for an opponent once the popup shows.
     /// </summary>
-    public void Show(bool animate = true)
+    protected override void OnShown()
     {
-      PopupNavigation.Instance.PushAsync(this, animate);
       FindChallenge();
     }
 
@@ -96,14 +64,6 @@ namespace GalveLix.Helpers.Controls
     {
       PopupNavigation.Instance.PushAsync(this, false);
       FindChallenge(retried);
-    }
-
-    private void Close()
-    {
-      if (PopupNavigation.Instance.PopupStack.Contains(this))
-      {
-        PopupNavigation.Instance.RemovePageAsync(this);
-      }
     }
   }
 }
