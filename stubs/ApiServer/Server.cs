@@ -178,7 +178,7 @@ public static class Server
         app.MapGet("api/notifications/{id:int}", (HttpContext c, int id) =>
         {
             var n = Mine(c, id); if (n == null) return Results.NotFound();
-            n.ReadOn ??= DateTimeOffset.UtcNow; return Out(c, NoteOut(n));
+            var found = Out(c, NoteOut(n)); n.ReadOn ??= DateTimeOffset.UtcNow; return found;
         });
         app.MapDelete("api/notifications/{id:int}", (HttpContext c, int id) => db.Notifications.Remove(Mine(c, id)) ? Results.Ok() : Results.NotFound());
 

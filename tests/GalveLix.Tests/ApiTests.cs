@@ -143,7 +143,9 @@ namespace GalveLix.Tests
       var unread = list.First(notification => !notification.ReadOn);
 
       var opened = (Notification)(await Call(cb => ApiHelper.GetNotification(unread.Id, cb))).Response;
-      Assert.True(opened.ReadOn);
+      Assert.Equal(unread.Title, opened.Title);
+      Assert.False(opened.ReadOn);
+      Assert.True(((Notification)(await Call(cb => ApiHelper.GetNotification(unread.Id, cb))).Response).ReadOn);
       Assert.True((await Call(cb => ApiHelper.DeleteNotification(unread.Id, cb))).IsSuccess);
 
       var after = (List<Notification>)(await Call(cb => ApiHelper.GetUserNotifications(90, brand, cb))).Response;

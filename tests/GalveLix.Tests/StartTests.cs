@@ -167,7 +167,9 @@ namespace GalveLix.Tests
       Assert.Contains("(4 rows", Run("back", "tap notificationList/0/deleteButton", "wait 300"));
 
       Assert.Contains("Notifications (3)", Run("tap Home", "push {\"NotificationId\":\"9\"}"));
-      Assert.Contains("Hygiene audit", phone.Run("open {\"NotificationId\":\"3\"}"));
+      var pushed = Run("open {\"NotificationId\":\"3\"}", "wait 300");
+      Assert.Contains("Hygiene audit", pushed);
+      Assert.Contains("Notifications (2)", pushed);
     }
 
     [Fact]
