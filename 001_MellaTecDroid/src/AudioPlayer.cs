@@ -19,7 +19,7 @@ namespace MellaTec.Droid
                 return;
             }
 
-            var player = MediaPlayer.Create(Forms.Context, (int)resource.GetValue(null));
+            var player = MediaPlayer.Create(Android.App.Application.Context, (int)resource.GetValue(null));
             player.Completion += (sender, e) => player.Release();
             player.Start();
         }

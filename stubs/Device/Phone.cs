@@ -52,7 +52,7 @@ namespace MellaTec.Device
         public PhoneException(string message) : base(message) { }
     }
 
-    public sealed partial class Phone : IDisposable
+    public sealed partial class Phone
     {
         static readonly object phoneLock = new object();
         static Phone current;
@@ -69,16 +69,13 @@ namespace MellaTec.Device
             this.options = options ?? PhoneOptions.FromEnvironment();
         }
 
-        public static Phone Current => current;
-        public PhoneOptions Options => options;
-        public Activity Activity => activity;
-        public FormsApplication App => FormsApplication.Current;
+        FormsApplication App => FormsApplication.Current;
         public bool IsRunning { get; private set; }
         /// <summary>The activity finished (the user left the app, e.g. with back on the first page).</summary>
         public bool HasLeft { get; private set; }
         /// <summary>An exception escaped on the UI thread: the app died.</summary>
         public Exception Crash { get; private set; }
-        public string DataDir { get; private set; }
+        string DataDir { get; set; }
 
         public IReadOnlyList<string> Log
         {
@@ -89,13 +86,6 @@ namespace MellaTec.Device
                     return log.ToArray();
                 }
             }
-        }
-
-        public static Phone Launch(string appPath = null, PhoneOptions options = null)
-        {
-            var phone = new Phone(options);
-            phone.Start(appPath);
-            return phone;
         }
 
         public void Start(Assembly appAssembly)
@@ -325,15 +315,6 @@ namespace MellaTec.Device
             }
         }
 
-        public void OnUi(Action action) => looper.Invoke(action, 60000);
-
-        public T OnUi<T>(Func<T> func)
-        {
-            T result = default(T);
-            looper.Invoke(() => result = func(), 60000);
-            return result;
-        }
-
         public void Stop()
         {
             if (looper != null)
@@ -379,8 +360,6 @@ namespace MellaTec.Device
             }
         }
 
-        public void Dispose() => Stop();
-
         void OpenDialog(object args)
         {
             if (looper.IsCurrentThread)
@@ -424,7 +403,6 @@ namespace MellaTec.Device
         {
             FormsApplication.ClearCurrent();
             typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)?.Invoke(null, null);
-            ClearEvents(PopupNavigation.Instance);
             ClearEvents(Plugin.FirebasePushNotification.CrossFirebasePushNotification.Current);
         }
 

@@ -212,7 +212,7 @@ namespace GalveLix.Tests
     }
 
     [Fact]
-    public void EndpointIsChosenByAppVersion()
+    public async Task EndpointIsChosenByAppVersion()
     {
       var resolver = new EndpointResolver(Options.Create(new EndpointResolverOptions
       {
@@ -223,9 +223,9 @@ namespace GalveLix.Tests
         }
       }));
 
-      Assert.Equal("http://127.0.0.1:5080/", resolver.ResolveVersion(new System.Version("1.4.2")).Result.Url);
-      Assert.Equal("http://127.0.0.1:5081/", resolver.ResolveVersion(new System.Version("2.0")).Result.Url);
-      Assert.Null(resolver.ResolveVersion(new System.Version("0.9")).Result);
+      Assert.Equal("http://127.0.0.1:5080/", (await resolver.ResolveVersion(new System.Version("1.4.2"))).Url);
+      Assert.Equal("http://127.0.0.1:5081/", (await resolver.ResolveVersion(new System.Version("2.0"))).Url);
+      Assert.Null(await resolver.ResolveVersion(new System.Version("0.9")));
     }
 
     [Fact]

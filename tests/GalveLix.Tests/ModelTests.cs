@@ -48,7 +48,6 @@ namespace GalveLix.Tests
       Assert.Equal(string.Format(AppResources.AchieveWinsStrike, 7, AppResources.ChallengesEqualsOrMoreThanFive), Achievement(QuizUserAchievement.QuizAchievementType.WinChallengesStrike, 7).GetAchievementRequirements());
       Assert.Equal(AppResources.AchieveChallengeFriend, Achievement(QuizUserAchievement.QuizAchievementType.ChallengesWithFriend, 1).GetAchievementRequirements());
       Assert.Equal(string.Format(AppResources.AchieveChallengeFriends, 3), Achievement(QuizUserAchievement.QuizAchievementType.ChallengesWithFriend, 3).GetAchievementRequirements());
-      Assert.Contains("3", Achievement(QuizUserAchievement.QuizAchievementType.WinChallenges, 3).GetAchievementRequirements());
     }
 
     [Fact]

@@ -336,7 +336,6 @@ namespace GalveLix.Tests
     public void CrashlyticsLogsAnUnobservedException()
     {
       Start();
-      Task.Run(() => throw new InvalidOperationException("lost task")).ContinueWith(task => { });
       FailInTheBackground();
       for (var i = 0; i < 40 && !phone.Log.Any(line => line.Contains("lost task")); i++)
       {

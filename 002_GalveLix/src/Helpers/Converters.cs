@@ -5,13 +5,23 @@ using Xamarin.Forms;
 namespace GalveLix.Helpers
 {
   /// <summary>
-  /// A ranking row's background: the signed-in user's row (value is the row's UserId) stands out.
+  /// A ranking row's colour from its UserId: one colour for the signed-in quiz user's row, another
+  /// for the others.
   /// </summary>
-  public class RankingColorIfCurrentUser : IValueConverter
+  public abstract class CurrentUserColorConverter : IValueConverter
   {
+    private readonly Color currentUserColor;
+    private readonly Color otherUserColor;
+
+    protected CurrentUserColorConverter(Color currentUserColor, Color otherUserColor)
+    {
+      this.currentUserColor = currentUserColor;
+      this.otherUserColor = otherUserColor;
+    }
+
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
-      return RankingColors.IsCurrentUser(value) ? ThemeHelper.QuizPinkColor : ThemeHelper.QuizDarkCrimsonColor;
+      return value is string userId && userId == QuizHelper.User?.UserId ? currentUserColor : otherUserColor;
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -21,35 +31,32 @@ namespace GalveLix.Helpers
   }
 
   /// <summary>
-  /// A ranking row's outline: white for the signed-in user's row, the quiz outline for the others.
+  /// A ranking row's background.
   /// </summary>
-  public class RankingOutlineColorIfCurrentUser : IValueConverter
+  public class RankingColorIfCurrentUser : CurrentUserColorConverter
   {
-    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+    public RankingColorIfCurrentUser() : base(ThemeHelper.QuizPinkColor, ThemeHelper.QuizDarkCrimsonColor)
     {
-      return RankingColors.IsCurrentUser(value) ? Color.White : ThemeHelper.QuizOutlineColor;
-    }
-
-    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-    {
-      throw new NotSupportedException();
     }
   }
 
   /// <summary>
-  /// The colour of a ranking row's position and restaurant: white on the signed-in user's row,
-  /// pink on the others.
+  /// A ranking row's outline.
   /// </summary>
-  public class RankingPosColorIfCurrentUser : IValueConverter
+  public class RankingOutlineColorIfCurrentUser : CurrentUserColorConverter
   {
-    public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+    public RankingOutlineColorIfCurrentUser() : base(Color.White, ThemeHelper.QuizOutlineColor)
     {
-      return RankingColors.IsCurrentUser(value) ? Color.White : ThemeHelper.QuizPinkColor;
     }
+  }
 
-    public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+  /// <summary>
+  /// The colour of a ranking row's position and restaurant.
+  /// </summary>
+  public class RankingPosColorIfCurrentUser : CurrentUserColorConverter
+  {
+    public RankingPosColorIfCurrentUser() : base(Color.White, ThemeHelper.QuizPinkColor)
     {
-      throw new NotSupportedException();
     }
   }
 
@@ -66,17 +73,6 @@ namespace GalveLix.Helpers
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
     {
       throw new NotSupportedException();
-    }
-  }
-
-  internal static class RankingColors
-  {
-    /// <summary>
-    /// Whether the UserId is the signed-in quiz user's.
-    /// </summary>
-    public static bool IsCurrentUser(object userId)
-    {
-      return userId is string id && id == QuizHelper.User?.UserId;
     }
   }
 }

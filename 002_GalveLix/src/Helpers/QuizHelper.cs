@@ -20,7 +20,6 @@ namespace GalveLix.Helpers
     public static List<QuizUser> GlobalRanking { get; private set; } = new List<QuizUser>();
     public static List<QuizRestaurant> RestaurantsRanking { get; private set; } = new List<QuizRestaurant>();
     public static UserGameStats Stats { get; private set; } = new UserGameStats();
-    public static List<QuizUserAchievement> Achievements { get; private set; } = new List<QuizUserAchievement>();
 
     private static List<Challenge> challenges = new List<Challenge>();
 
@@ -34,7 +33,6 @@ namespace GalveLix.Helpers
       GlobalRanking = gameInfo.GlobalRanking ?? new List<QuizUser>();
       RestaurantsRanking = gameInfo.RestaurantsRanking ?? new List<QuizRestaurant>();
       Stats = gameInfo.Stats ?? new UserGameStats();
-      Achievements = gameInfo.Achievements ?? new List<QuizUserAchievement>();
     }
 
     /// <summary>

@@ -58,7 +58,7 @@ namespace GalveLix.Screens
                 {
                     Settings.UserEmail = email;
                     Settings.UserPassword = password;
-                    SignedIn(signIn, false);
+                    SignedIn(signIn);
                 }
                 else
                 {
@@ -75,7 +75,7 @@ namespace GalveLix.Screens
                 {
                     Settings.UserEmail = null;
                     Settings.UserPassword = null;
-                    SignedIn(signIn, true);
+                    SignedIn(signIn);
                 }
                 else
                 {
@@ -84,11 +84,11 @@ namespace GalveLix.Screens
             });
         }
 
-        private void SignedIn(SignInResponse signIn, bool isSSOUser)
+        private void SignedIn(SignInResponse signIn)
         {
             Settings.UserToken = signIn.Token;
             Settings.UserNickname = signIn.Nickname;
-            Settings.IsSSOUser = isSSOUser;
+            Settings.IsSSOUser = signIn.IsSSOUser;
 
             Device.BeginInvokeOnMainThread(async () =>
             {

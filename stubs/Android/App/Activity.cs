@@ -34,7 +34,6 @@ namespace Android.App
         public Intent Intent { get; set; }
         public Window Window { get; }
         public bool IsFinishing { get; private set; }
-        public int ThemeResourceId { get; private set; }
 
         public ScreenOrientation RequestedOrientation
         {
@@ -50,9 +49,9 @@ namespace Android.App
 
         public event EventHandler ConfigurationChanged;
 
+        /// <summary>Nothing is drawn here, so the theme is not kept.</summary>
         public void SetTheme(int resId)
         {
-            ThemeResourceId = resId;
         }
 
         public void Finish()

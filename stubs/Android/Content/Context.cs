@@ -37,6 +37,7 @@ namespace Android.Content
         }
 
         public string Action { get; set; }
+
         public Bundle Extras => extras == null || extras.IsEmpty ? null : extras;
 
         public Intent PutExtra(string name, string value)
@@ -44,9 +45,6 @@ namespace Android.Content
             (extras ?? (extras = new Bundle())).PutString(name, value);
             return this;
         }
-
-        public string GetStringExtra(string name) => extras?.GetString(name);
-        public bool HasExtra(string name) => extras != null && extras.ContainsKey(name);
     }
 }
 
@@ -82,7 +80,6 @@ namespace Android.Content.PM
     {
         public string PackageName { get; internal set; }
         public string VersionName { get; internal set; }
-        public int VersionCode { get; internal set; }
     }
 
     public class PackageManager
@@ -117,8 +114,7 @@ namespace Android.Content.PM
             {
                 throw new NameNotFoundException(packageName);
             }
-            int.TryParse(root.Attribute(AndroidNs + "versionCode")?.Value, out var code);
-            return new PackageInfo { PackageName = packageName, VersionName = root.Attribute(AndroidNs + "versionName")?.Value, VersionCode = code };
+            return new PackageInfo { PackageName = packageName, VersionName = root.Attribute(AndroidNs + "versionName")?.Value };
         }
 
         public class NameNotFoundException : Exception

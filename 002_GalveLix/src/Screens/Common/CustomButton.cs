@@ -26,7 +26,6 @@ namespace GalveLix.Screens.Common
 
         private readonly Frame btnFrame;
         private readonly Label btnLabel;
-        private bool btnEnabled = true;
         private Action btnAction;
 
         public CustomButton()
@@ -84,7 +83,6 @@ namespace GalveLix.Screens.Common
         /// </summary>
         public void SetBtnEnabled(bool enabled)
         {
-            btnEnabled = enabled;
             IsEnabled = enabled;
             UpdateColor();
         }
@@ -96,7 +94,7 @@ namespace GalveLix.Screens.Common
 
         private void OnTapped()
         {
-            if (btnEnabled)
+            if (IsEnabled)
             {
                 btnAction?.Invoke();
             }
@@ -110,7 +108,7 @@ namespace GalveLix.Screens.Common
 
         private void UpdateColor()
         {
-            btnFrame.BackgroundColor = btnEnabled ? EnabledColor : PressedColor;
+            btnFrame.BackgroundColor = IsEnabled ? EnabledColor : PressedColor;
         }
     }
 }

@@ -4,7 +4,7 @@ namespace GalveLix.Models.Communication.Base
 {
   /// <summary>
   /// The brand's quiz game as the user sees it: the user, their challenges, how many bot games are
-  /// left, the rankings and the user's stats and achievements.
+  /// left, the rankings and the user's stats.
   /// </summary>
   public class QuizGameInfoResponse
   {
@@ -16,6 +16,5 @@ namespace GalveLix.Models.Communication.Base
     public List<QuizUser> GlobalRanking { get; set; }
     public List<QuizRestaurant> RestaurantsRanking { get; set; }
     public UserGameStats Stats { get; set; }
-    public List<QuizUserAchievement> Achievements { get; set; }
   }
 }
