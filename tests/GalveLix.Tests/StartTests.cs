@@ -185,6 +185,7 @@ namespace GalveLix.Tests
 
       var pinned = Run("tap Settings", "pick defaultCategoryPicker 1");
       Assert.Contains("Default category  (Kitchen)", pinned);
+      Assert.Contains("Default category  (Kitchen)", Run("tap Home", "refresh categoryList", "wait 300", "tap Settings"));
       var defaultCategory = Assert.Single(Helpers.Settings.DefaultCategory.DefaultCategories);
       Assert.Equal(("Kitchen", 1, 1), (defaultCategory.category.Name, defaultCategory.BusinessUnitId, defaultCategory.CountryId));
       phone.Run("wait 300");

@@ -38,9 +38,13 @@ namespace GalveLix.Helpers
     public static readonly string QuizFont = null;
     public static readonly string QuizBoldFont = null;
 
+    /// <summary>
+    /// Starts from the brand stored in Settings, so a screen opened before any SetChosenBrand call
+    /// still shows it; with no stored brand that is the default.
+    /// </summary>
     static ThemeHelper()
     {
-      SetChosenBrand(null);
+      SetChosenBrand(Settings.ChosenBusinessUnitCountry);
     }
 
     public static void SetChosenBrand(BusinessUnitCountry brand)

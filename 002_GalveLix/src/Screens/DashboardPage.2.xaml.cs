@@ -58,6 +58,9 @@ namespace GalveLix.Screens
             // The list is copied so the "None" entry is never inserted into the caller's list.
             var categoriesToSetInPicker = new List<Category>(categories);
             categoriesToSetInPicker.Insert(0, new Category { Name = AppResources.None });
+            // The handler is detached while the items and the index are set from code, so loading
+            // the screen never writes the default back into Settings.
+            defaultCategoryPicker.SelectedIndexChanged -= OnCategoryPickerSelectedIndexChanged;
             defaultCategoryPicker.ItemsSource = categoriesToSetInPicker;
             var brandSettings = Settings.DefaultCategory;
             if (brandSettings != null && brandSettings.DefaultCategories != null && brandSettings.DefaultCategories.Count > 0)
@@ -72,9 +75,6 @@ namespace GalveLix.Screens
                 }
             }
             defaultCategoryIndex = defaultCategoryIndex > 0 ? defaultCategoryIndex : 0;
-            // The handler is detached while the index is set from code, so loading the screen
-            // never writes the default back into Settings.
-            defaultCategoryPicker.SelectedIndexChanged -= OnCategoryPickerSelectedIndexChanged;
             defaultCategoryPicker.SelectedIndex = defaultCategoryIndex;
             defaultCategoryPicker.SelectedIndexChanged += OnCategoryPickerSelectedIndexChanged;
             // This runs on every path, so the label always matches the selected item, including
