@@ -163,8 +163,9 @@ namespace MellaTec.Droid
             {
                 FirebasePushNotificationManager.ProcessIntent(this, intent, debug: true);
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                Log.Error("MainActivity", "The notification could not be opened: " + exception);
             }
         }
    

@@ -4,6 +4,7 @@ using GalveLix.Models.Enums;
 using GalveLix.Resx;
 using Newtonsoft.Json;
 using System.Collections.Generic;
+using System.Globalization;
 using Xamarin.Forms;
 using Xunit;
 
@@ -70,6 +71,25 @@ namespace GalveLix.Tests
       Assert.Equal(Color.FromHex("#40102030"), category.IntroFontColorHex);
       Assert.Equal(14, category.DocumentDefaultFontSize);
       Assert.Equal("Sides", category.Categories[0].ToString());
+
+      // The server writes sizes with a dot, also to a phone whose culture writes a comma.
+      var sized = InCulture("pl-PL", () => JsonConvert.DeserializeObject<Category>(@"{ ""DocumentFontSize"": ""14.5"", ""VideoFontSize"": ""16.5"" }"));
+      Assert.Equal(14.5, sized.DocumentDefaultFontSize);
+      Assert.Equal(16.5, sized.VideoDefaultFontSize);
+    }
+
+    internal static T InCulture<T>(string name, System.Func<T> action)
+    {
+      var current = CultureInfo.CurrentCulture;
+      CultureInfo.CurrentCulture = new CultureInfo(name);
+      try
+      {
+        return action();
+      }
+      finally
+      {
+        CultureInfo.CurrentCulture = current;
+      }
     }
 
     [Fact]
@@ -98,6 +118,11 @@ namespace GalveLix.Tests
       Assert.Equal(0.55, notifications[1].Opacity);
       Assert.Equal(Notification.NotificationPriority.High, notifications[2].Priority);
       Assert.Equal(Notification.NotificationProvider.Firebase, notifications[2].Provider);
+
+      // Written back as 0 and 1, the read mark keeps its value.
+      var again = JsonConvert.DeserializeObject<List<Notification>>(JsonConvert.SerializeObject(notifications));
+      Assert.False(again[0].ReadOn);
+      Assert.True(again[1].ReadOn);
     }
 
     [Fact]

@@ -2,6 +2,7 @@ using MellaTec.Device;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Xamarin.Forms;
 using Xunit;
 
 namespace GalveLix.Tests
@@ -135,6 +136,17 @@ namespace GalveLix.Tests
       Assert.Contains("Procedura mycia rąk", video);
       Assert.Contains("rotation free", video);
       Assert.Contains("Kuchnia", Run("back", "back", "back", "refresh categoryList"));
+
+      // A recycled row takes each category's own size, background and underline.
+      var cell = new Models.DataTemplates.CategoryViewCell();
+      var layers = ((AbsoluteLayout)cell.View).Children;
+      var title = (Label)((Grid)layers[2]).Children[1];
+      ModelTests.InCulture("pl-PL", () => cell.BindingContext = new Models.Category { Name = "Kuchnia", FontSize = "20.5", IsFontUnderline = true, BackgroundColor = "#DC2626FF" });
+      Assert.Equal(20.5, title.FontSize);
+      Assert.False(layers[0].IsVisible);
+      cell.BindingContext = new Models.Category { Name = "Bar", BackgroundUrl = "img/bar.png" };
+      Assert.True(layers[0].IsVisible);
+      Assert.DoesNotContain(title.Effects, effect => effect is Helpers.Controls.UnderlineEffect);
     }
 
     [Fact]

@@ -2,6 +2,7 @@ using GalveLix.Helpers;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Xamarin.Forms;
 
 namespace GalveLix.Models
@@ -301,9 +302,9 @@ namespace GalveLix.Models
       {
         if (!string.IsNullOrEmpty(value))
         {
-          // double.Parse follows the current culture and throws on text that is not a number, so
-          // the exception escapes this setter.
-          DocumentDefaultFontSize = double.Parse(value);
+          // The server writes sizes with a dot, whatever the device's culture. Text that is not a
+          // number throws, and the exception escapes this setter.
+          DocumentDefaultFontSize = double.Parse(value, CultureInfo.InvariantCulture);
         }
         documentFontSize = value;
       }
@@ -452,7 +453,7 @@ namespace GalveLix.Models
       {
         if (!string.IsNullOrEmpty(value))
         {
-          VideoDefaultFontSize = double.Parse(value);
+          VideoDefaultFontSize = double.Parse(value, CultureInfo.InvariantCulture);
         }
         videoFontSize = value;
       }

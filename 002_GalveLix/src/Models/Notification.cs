@@ -62,8 +62,8 @@ namespace GalveLix.Models
     }
 
     /// <summary>
-    /// Maps a read-marker value to a bool. A null token gives false and any token with a value
-    /// gives true. On write, true becomes 1 and false becomes 0.
+    /// Maps a read-marker value to a bool. A null token or 0 gives false and any other token with
+    /// a value gives true. On write, true becomes 1 and false becomes 0.
     /// </summary>
     public class IsReadConverter : JsonConverter
     {
@@ -78,7 +78,8 @@ namespace GalveLix.Models
         object existingValue,
         JsonSerializer serializer)
       {
-        return !string.IsNullOrEmpty(reader.Value?.ToString());
+        var value = reader.Value?.ToString();
+        return !string.IsNullOrEmpty(value) && value != "0";
       }
 
       /// <summary>

@@ -461,7 +461,7 @@ namespace GalveLix.Screens
 
             // Brands are compared by CountryId and BusinessUnitId, not by reference, so picking
             // the brand that is already active does nothing.
-            if (Settings.ChosenBusinessUnitCountry.CountryId != choosenBrand.CountryId ||
+            if (Settings.ChosenBusinessUnitCountry == null || Settings.ChosenBusinessUnitCountry.CountryId != choosenBrand.CountryId ||
                 Settings.ChosenBusinessUnitCountry.BusinessUnitId != choosenBrand.BusinessUnitId)
             {
                 ThemeHelper.SetChosenBrand(choosenBrand);

@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.Linq;
 using FFImageLoading;
 using FFImageLoading.Cache;
 using FFImageLoading.Forms;
@@ -50,9 +52,9 @@ namespace GalveLix.Models.DataTemplates
 
             // Children stack in the order they are added: the image is lowest, the gradient covers
             // it, and the icon and title sit on top.
-            mainContainer.Children.Add(backgroundImage, new Rectangle(0, 0, 1, 1));
-            mainContainer.Children.Add(backgroundGradient, new Rectangle(0, 0, 1, 1));
-            mainContainer.Children.Add(cellLayout, new Rectangle(0, 0, 1, 1));
+            mainContainer.Children.Add(backgroundImage, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
+            mainContainer.Children.Add(backgroundGradient, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
+            mainContainer.Children.Add(cellLayout, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
             // Stays hidden unless a gradient model is bound in InitBackground or CategoryBranding.
             backgroundGradient.IsVisible = false;
 
@@ -228,16 +230,18 @@ namespace GalveLix.Models.DataTemplates
             // category.
             title.FontFamily = !string.IsNullOrEmpty(category.FontFamily) ? FontHelper.GetFont(category.FontFamily, category.IsFontBold, category.IsFontItalic) : FontHelper.GetFont(ThemeHelper.CategoryFontFamily, category.IsFontBold, category.IsFontItalic);
 
-            // Double.Parse uses the current culture. Text that is not a number throws
-            // FormatException.
+            // The server writes sizes with a dot, whatever the device's culture. Text that is not
+            // a number throws FormatException.
             if (!string.IsNullOrEmpty(category.FontSize)) {
-                title.FontSize = Double.Parse(category.FontSize);
+                title.FontSize = Double.Parse(category.FontSize, CultureInfo.InvariantCulture);
             }
             if (!string.IsNullOrEmpty(category.FontColor))
             {
                 // Category colours are RGBA strings, converted to ARGB before Color.FromHex.
                 title.TextColor = Color.FromHex(ThemeHelper.FromRgbaToArgb(category.FontColor));
             }
+            // A recycled cell drops the last category's underline before this one's is applied.
+            title.Effects.Remove(title.Effects.FirstOrDefault(effect => effect is UnderlineEffect));
             if (category.IsFontUnderline)
             {
                 title.Effects.Add(new UnderlineEffect());
@@ -246,6 +250,7 @@ namespace GalveLix.Models.DataTemplates
             if (!string.IsNullOrEmpty(category.BackgroundUrl))
             {
                 backgroundImage.Source = category.BackgroundUrl;
+                backgroundImage.IsVisible = true;
                 backgroundGradient.IsVisible = false;
                 mainContainer.BackgroundColor = Color.Transparent;
             }

@@ -62,9 +62,9 @@ namespace GalveLix.Models.DataTemplates
             backgroundGradient = new GradientView { BackgroundColor = Color.Transparent };
 
             // Stacking order: image lowest, gradient over it, icon and title on top.
-            mainContainer.Children.Add(backgroundImage, new Rectangle(0, 0, 1, 1));
-            mainContainer.Children.Add(backgroundGradient, new Rectangle(0, 0, 1, 1));
-            mainContainer.Children.Add(cellLayout, new Rectangle(0, 0, 1, 1));
+            mainContainer.Children.Add(backgroundImage, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
+            mainContainer.Children.Add(backgroundGradient, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
+            mainContainer.Children.Add(cellLayout, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
             backgroundGradient.IsVisible = false;
 
             View = mainContainer;

@@ -148,7 +148,8 @@ namespace GalveLix.Screens.Quizwanie
                     menType = avatars.Where (a => a.Type == QuizAvatarType.Male).ToArray ();
                     womenType = avatars.Where (a => a.Type == QuizAvatarType.Female).ToArray ();
 
-                    if (QuizHelper.User.AvatarId.HasValue) {
+                    // A saved avatar that the server no longer lists starts from the first male one.
+                    if (avatars.Any (a => QuizHelper.User.AvatarId == a.Id)) {
                         selectedAvatar = avatars.First (a => QuizHelper.User.AvatarId == a.Id);
                         // The index is the position within the avatar's own gender set, not the
                         // combined list, so the arrows continue from the saved avatar.

@@ -65,6 +65,16 @@ namespace GalveLix.Screens.Quizwanie
             restaurantsRankingList.SelectedItem = null;
         }
 
+        private void RankingGlobalPossitionSelected(object sender, SelectedItemChangedEventArgs e)
+        {
+            globalRankingList.SelectedItem = null;
+        }
+
+        private void RankingLocalPossitionSelected(object sender, SelectedItemChangedEventArgs e)
+        {
+            restaurantsRankingList.SelectedItem = null;
+        }
+
         /// <summary>
         /// One restaurant row: position, name and total points, in the global rows' colours.
         /// </summary>

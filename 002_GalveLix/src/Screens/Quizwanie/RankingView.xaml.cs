@@ -233,7 +233,7 @@ namespace GalveLix.Screens.Quizwanie
             globalRankingList.SeparatorVisibility = SeparatorVisibility.None;
             globalRankingList.BackgroundColor = Color.Transparent;
             globalRankingList.ItemTapped += RankingGlobalPossitionTapped;
-            globalRankingList.SelectedItem = "RankingGlobalPossitionSelected";
+            globalRankingList.ItemSelected += RankingGlobalPossitionSelected;
             globalRankingList.IsPullToRefreshEnabled = false;
             globalRankingList.RowHeight = 60;
 
@@ -257,7 +257,7 @@ namespace GalveLix.Screens.Quizwanie
             restaurantsRankingList.SeparatorVisibility = SeparatorVisibility.None;
             restaurantsRankingList.BackgroundColor = Color.Transparent;
             restaurantsRankingList.ItemTapped += RankingLocalPossitionTapped;
-            restaurantsRankingList.SelectedItem = "RankingLocalPossitionSelected";
+            restaurantsRankingList.ItemSelected += RankingLocalPossitionSelected;
             restaurantsRankingList.IsPullToRefreshEnabled = false;
 
             var restaurantsRankingLoader = new RestaurantsRankingItemTemplate { root = this };
