@@ -8,4 +8,4 @@ dotnet stubs/ApiServer/bin/Debug/net10.0/ApiServer.dll > /tmp/mellatec-api.log 2
 api=$!
 trap 'kill $api 2>/dev/null' EXIT
 for _ in $(seq 50); do (exec 3<>/dev/tcp/127.0.0.1/5080) 2>/dev/null && break; sleep 0.2; done
-dotnet stubs/Device/bin/Debug/net10.0/MellaTec.Device.dll --app 001_MellaTecDroid/bin/Debug/net10.0/MellaTecDroid.dll "$@"
+dotnet stubs/Device/bin/Debug/net10.0/MellaTec.Device.dll --app MellaTecDroid/bin/Debug/net10.0/MellaTecDroid.dll "$@"
