@@ -15,7 +15,7 @@ namespace GalveLix
 
 		private IServiceProvider serviceProvider;
 
-		public static new bool IsInForeground { get; set; } = false;
+		public static bool IsInForeground { get; set; } = false;
 
 		public static int StatusBarHeight, DisplayHeight, DisplayWidth;
 		public static double DensityRatio;
@@ -79,7 +79,7 @@ namespace GalveLix
 			{
 				// Version must hold a parseable version string before the App is constructed; null
 				// or malformed text throws here.
-				var endpoint = await serviceProvider.GetService<GalveLix.Helpers.EndpointResolver.EndpointResolver>().ResolveVersion(new Version(Version));
+				var endpoint = await serviceProvider.GetService<EndpointResolver>().ResolveVersion(new Version(Version));
 				// A null result still reaches Init, as a null URL.
 				ApiHelper.Init(endpoint?.Url);
 			}).Wait();

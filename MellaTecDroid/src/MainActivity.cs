@@ -136,14 +136,14 @@ namespace MellaTec.Droid
 
     public void InitMeasures()
         {
-            var density = Resources.DisplayMetrics;
+            var displayMetrics = Resources.DisplayMetrics;
 
-            var width = Utils.ConvertPixelsToDp(Resources, density.WidthPixels);
-            var height = Utils.ConvertPixelsToDp(Resources, density.HeightPixels);
+            var width = Utils.ConvertPixelsToDp(Resources, displayMetrics.WidthPixels);
+            var height = Utils.ConvertPixelsToDp(Resources, displayMetrics.HeightPixels);
 
             var ratio = Resources.DisplayMetrics.Density;
             // Status bar height in dp, truncated: 63 px at density 2.625 gives 24.
-            var statusBarHeight = (int)(Resources.GetDimensionPixelSize(Resources.GetIdentifier("status_bar_height", "dimen", "android")) / density.Density);
+            var statusBarHeight = (int)(Resources.GetDimensionPixelSize(Resources.GetIdentifier("status_bar_height", "dimen", "android")) / displayMetrics.Density);
 
             GalveLix.App.DisplayWidth = width;
             GalveLix.App.DisplayHeight = height;
