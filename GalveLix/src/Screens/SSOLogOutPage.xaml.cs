@@ -14,9 +14,9 @@ namespace GalveLix.Screens
         
         readonly string amSpaceRedirectUri;
 
-        readonly AuthorizationCodeCallback onSuccessCallback;
+        readonly LogOutCallback onSuccessCallback;
 
-        public SSOLogOutPage(string source, string title, AuthorizationCodeCallback onSuccessCallback)
+        public SSOLogOutPage(string source, string title, LogOutCallback onSuccessCallback)
         {
             InitializeComponent();
             labelTitle.Text = title;
@@ -35,7 +35,7 @@ namespace GalveLix.Screens
 
         private void WebView_Navigated(object sender, WebNavigatedEventArgs e)
         {
-            if (Device.RuntimePlatform=="iOS" && e.Url.StartsWith("https://login.microsoftonline.com") && e.Url.EndsWith("oauth2/v2.0/logoutsession"))
+            if (Device.RuntimePlatform == Device.iOS && e.Url.StartsWith("https://login.microsoftonline.com") && e.Url.EndsWith("oauth2/v2.0/logoutsession"))
             {
                 // The first main-thread block is awaited, so cookies are cleared and the popup is
                 // dismissed before onSuccessCallback runs.
@@ -97,6 +97,6 @@ namespace GalveLix.Screens
             }
         }
 
-        public delegate void AuthorizationCodeCallback();
+        public delegate void LogOutCallback();
     }
 }

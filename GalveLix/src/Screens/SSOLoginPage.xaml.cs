@@ -26,7 +26,7 @@ namespace GalveLix.Screens
             mivoVikRedirectUri = GetMivoVikRedirectUri(source);
             this.onSuccessCallback = onSuccessCallback;
 
-            webView.Source = (WebViewSource)source;
+            webView.Source = source;
             webView.Navigating += WebView_Navigating;
 
             // When Back Button Tapped (Support for Android) 

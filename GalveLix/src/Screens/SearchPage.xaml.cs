@@ -28,7 +28,7 @@ namespace GalveLix.Screens
 
             InitializeComponent();
 
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 customNavbar.Margin = iOSOnlyMargin;
             }

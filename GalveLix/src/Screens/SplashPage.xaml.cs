@@ -32,11 +32,11 @@ namespace GalveLix.Screens
 			}
 
 			BusinessUnitCountry lastBrand = Settings.ChosenBusinessUnitCountry;
-			BrandSettings pinnedCategory = Settings.DefaultCategory;
-            if (pinnedCategory != null && lastBrand != null && pinnedCategory.DefaultCategories != null && pinnedCategory.DefaultCategories.Count > 0)
+			BrandSettings brandSettings = Settings.DefaultCategory;
+            if (brandSettings != null && lastBrand != null && brandSettings.DefaultCategories != null && brandSettings.DefaultCategories.Count > 0)
 			{
 				// if there exists a default category for the current brand use it
-				DefaultCategory defaultCategory = pinnedCategory.DefaultCategories.Find(dc => (dc.BusinessUnitId == lastBrand.BusinessUnitId && dc.CountryId == lastBrand.CountryId));
+				DefaultCategory defaultCategory = brandSettings.DefaultCategories.Find(dc => (dc.BusinessUnitId == lastBrand.BusinessUnitId && dc.CountryId == lastBrand.CountryId));
 				// A category named with the "None" resource means no category is pinned.
 				if (defaultCategory != null && defaultCategory.category != null && !string.IsNullOrEmpty(defaultCategory.category.Name) && defaultCategory.category.Name != AppResources.None)
 				{
@@ -53,15 +53,15 @@ namespace GalveLix.Screens
 			{
 				if (isSuccess)
 				{
-					var businessUnitCountries = (Models.Communication.Responses.BusinessInformations)response;
+					var businessInformations = (Models.Communication.Responses.BusinessInformations)response;
 					// An empty brand list is treated as access denied and sends the user back to
 					// sign-in.
-					if (businessUnitCountries.BusinessUnitsCountries.Count > 0)
+					if (businessInformations.BusinessUnitsCountries.Count > 0)
 					{
-						Settings.SavedBusinessInformations = businessUnitCountries;
+						Settings.SavedBusinessInformations = businessInformations;
 						// Uses the brand flagged as default, or the first brand if none is
 						// flagged.
-						Settings.ChosenBusinessUnitCountry = businessUnitCountries.BusinessUnitsCountries.Find(brand => brand.IsDefault) ?? businessUnitCountries.BusinessUnitsCountries[0];
+						Settings.ChosenBusinessUnitCountry = businessInformations.BusinessUnitsCountries.Find(brand => brand.IsDefault) ?? businessInformations.BusinessUnitsCountries[0];
 
 						ThemeHelper.SetChosenBrand(Settings.ChosenBusinessUnitCountry);
 						Device.BeginInvokeOnMainThread(() => GoToDashboard());
@@ -93,7 +93,7 @@ namespace GalveLix.Screens
 						// leads to the dashboard on success or to sign-in on failure.
 						if (Settings.UserToken != null)
 						{
-							SessionHelper.AttemptLogin(this, new Action(GoToDashboard), new Action(GoToLogin));
+							SessionHelper.AttemptLogin(this, GoToDashboard, GoToLogin);
 						}
 						else
 						{
@@ -116,7 +116,7 @@ namespace GalveLix.Screens
 			// Get the default language
 			Language defalutlanguage = Settings.ChosenLanguage;
 			// A null language passes a null id.
-			ApiHelper.GetCategoriesWithDocuments(lastBrand.BusinessUnitId, lastBrand.CountryId, defalutlanguage?.Id, new ApiHelper.ApiCallback((isSuccess, response) =>
+			ApiHelper.GetCategoriesWithDocuments(lastBrand.BusinessUnitId, lastBrand.CountryId, defalutlanguage?.Id, (isSuccess, response) =>
 			{
 				if (isSuccess)
 				{
@@ -131,7 +131,7 @@ namespace GalveLix.Screens
 					// loading brands and opening the dashboard.
 					AttemptGetData();
 				}
-			}));
+			});
 		}
 
 		public async void GoToLogin()

@@ -42,7 +42,7 @@ namespace GalveLix.Screens.Base
             // A background URL takes precedence over gradient colours and the plain colour.
             if (!string.IsNullOrEmpty(ThemeHelper.BackgroundUrl))
             {
-                CachedImage CachedImage = new CachedImage
+                CachedImage backgroundImage = new CachedImage
                 {
                     Aspect = Aspect.AspectFill,
                     Source = ThemeHelper.BackgroundUrl,
@@ -50,7 +50,7 @@ namespace GalveLix.Screens.Base
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     BackgroundColor = Color.Transparent,
                 };
-                backgroundHolder.Children.Add(CachedImage);
+                backgroundHolder.Children.Add(backgroundImage);
             }
             else if (ThemeHelper.BackgroundColors != null && ThemeHelper.BackgroundColors.Length > 1)
             {

@@ -48,7 +48,7 @@ namespace GalveLix.Screens.Base
 
                 // With no custom action set, back pops the current page.
                 if (customBackAction != null)
-                    customBackAction?.Invoke();
+                    customBackAction.Invoke();
                 else
                     Navigation.PopAsync(false);
             };

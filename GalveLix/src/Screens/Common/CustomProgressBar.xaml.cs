@@ -29,14 +29,14 @@ namespace GalveLix.Screens.Common
         protected override void OnSizeAllocated(double width, double height)
         {
             base.OnSizeAllocated(width, height);
-            var resultedValue = height - ((Grid)Content).Padding.VerticalThickness;
+            var usableHeight = height - ((Grid)Content).Padding.VerticalThickness;
             // Layout can report zero or negative height first, and no radius is set until real
             // space exists.
-            if (resultedValue > 0)
+            if (usableHeight > 0)
             {
                 // Half the usable height rounds the ends fully; height 24 without padding gives
                 // radius 12.
-                var rad = (float)resultedValue / 2f;
+                var rad = (float)usableHeight / 2f;
                 backgroundFrame.CornerRadius = rad;
                 progressFrame.CornerRadius = rad;
                 outlineFrame.CornerRadius = rad;
