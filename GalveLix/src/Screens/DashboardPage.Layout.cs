@@ -22,7 +22,7 @@ namespace GalveLix.Screens
 		private TabItemWithBadge tabNotification;
 		private NotificationList notificationList;
 		private TabItem tabSettings;
-		private StackLayout thirdTabContent;
+		private StackLayout settingsTabContent;
 		private Grid defaultBrandContainer;
 		private Label defaultBrandLabel;
 		private Picker brandsPicker;
@@ -237,7 +237,7 @@ namespace GalveLix.Screens
 			};
 			tabControl.Tabs.Add(tabNotification);
 
-			thirdTabContent = new StackLayout
+			settingsTabContent = new StackLayout
 			{
 				Spacing = 24d,
 				Padding = new Thickness(24d, 24d, 24d, 0d),
@@ -271,7 +271,7 @@ namespace GalveLix.Screens
 			};
 			Grid.SetRow(brandsPicker, 0);
 			defaultBrandContainer.Children.Add(brandsPicker);
-			thirdTabContent.Children.Add(new Frame { Style = settingsOptionsFrame, Content = defaultBrandContainer });
+			settingsTabContent.Children.Add(new Frame { Style = settingsOptionsFrame, Content = defaultBrandContainer });
 
 			defaultLanguageContainer = new Grid
 			{
@@ -299,7 +299,7 @@ namespace GalveLix.Screens
 			};
 			Grid.SetRow(defaultLanguagePicker, 0);
 			defaultLanguageContainer.Children.Add(defaultLanguagePicker);
-			thirdTabContent.Children.Add(new Frame { Style = settingsOptionsFrame, Content = defaultLanguageContainer });
+			settingsTabContent.Children.Add(new Frame { Style = settingsOptionsFrame, Content = defaultLanguageContainer });
 
 			defaultCategoryContainer = new Grid
 			{
@@ -327,23 +327,23 @@ namespace GalveLix.Screens
 			};
 			Grid.SetRow(defaultCategoryPicker, 0);
 			defaultCategoryContainer.Children.Add(defaultCategoryPicker);
-			thirdTabContent.Children.Add(new Frame { Style = settingsOptionsFrame, Content = defaultCategoryContainer });
+			settingsTabContent.Children.Add(new Frame { Style = settingsOptionsFrame, Content = defaultCategoryContainer });
 
 			aboutApp = new ExtendedButton { Text = Translate("AboutApp"), Style = settingsButtonStyle };
-			thirdTabContent.Children.Add(new Frame { Style = settingsOptionsFrame, Content = aboutApp });
+			settingsTabContent.Children.Add(new Frame { Style = settingsOptionsFrame, Content = aboutApp });
 
 			help = new ExtendedButton { Text = Translate("Help"), Style = settingsButtonStyle };
-			thirdTabContent.Children.Add(new Frame { Style = settingsOptionsFrame, Content = help });
+			settingsTabContent.Children.Add(new Frame { Style = settingsOptionsFrame, Content = help });
 
 			logout = new ExtendedButton { Text = Translate("Logout"), Style = settingsButtonStyle };
-			thirdTabContent.Children.Add(new Frame { Style = settingsOptionsFrame, Content = logout });
+			settingsTabContent.Children.Add(new Frame { Style = settingsOptionsFrame, Content = logout });
 
 			tabSettings = new TabItem
 			{
 				Text = Translate("TabSettings"),
 				Icon = "ic_settings_white",
 				IconSelected = "ic_settings_white",
-				Content = new ScrollView { Content = thirdTabContent }
+				Content = new ScrollView { Content = settingsTabContent }
 			};
 			tabControl.Tabs.Add(tabSettings);
 			PageLayout.Children.Add(tabControl);
@@ -393,7 +393,7 @@ namespace GalveLix.Screens
 				HorizontalOptions = LayoutOptions.StartAndExpand,
 				Style = FindApplicationStyle("NavBarImageStyle"),
 				BackgroundColor = Color.Transparent,
-				Source = (ImageSource)ThemeHelper.BrandLogo
+				Source = ThemeHelper.BrandLogo
 			};
 			brandLogoFrame.Content = brandLogo;
 			customNavbar.Children.Add(brandLogoFrame);

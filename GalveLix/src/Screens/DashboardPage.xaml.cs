@@ -106,10 +106,10 @@ namespace GalveLix.Screens
 
             btnSearch.BackgroundColor = Color.Transparent;
 
-            tabControl.TabSelected += NotificationTabSelected;
+            tabControl.TabSelected += OnTabSelected;
         }
 
-        private void NotificationTabSelected(object sender, object e)
+        private void OnTabSelected(object sender, object e)
         {
             if (e == tabNotification)
             {
@@ -231,8 +231,8 @@ namespace GalveLix.Screens
                 }
                 else
                 {
-                    // Both the positive and the neutral choice retry with the same id. The
-                    // negative choice shows the generic error.
+                    // Both the positive and the neutral callback retry with the same id. The
+                    // negative callback shows the generic error.
                     Utils.RequestUnsuccesful(response, true, this,
                     positiveCallback: () =>  { OpenNotification(id); },
                     negativeCallback: () => { Utils.DisplaySomethingWentWrongDialog(this); },

@@ -146,7 +146,7 @@ namespace GalveLix.Models.DataTemplates
 
         private void CreateBackgroundImageHolder()
         {
-            var image = new CachedImage
+            backgroundImage = new CachedImage
             {
                 Aspect = Aspect.Fill,
                 HorizontalOptions = LayoutOptions.Fill,
@@ -159,13 +159,11 @@ namespace GalveLix.Models.DataTemplates
                 Source = "",
                 BackgroundColor = Color.Transparent
             };
-
-            backgroundImage = image;
         }
 
         private MultiLineLabel CreateTitleLabel()
         {
-            MultiLineLabel ml = new MultiLineLabel
+            MultiLineLabel label = new MultiLineLabel
             {
                 FontSize = ThemeHelper.CategoryFontSize,
                 Text = "",
@@ -180,9 +178,9 @@ namespace GalveLix.Models.DataTemplates
             };
             if (ThemeHelper.CategoryFontUnderline)
             {
-                ml.Effects.Add(new UnderlineEffect());
+                label.Effects.Add(new UnderlineEffect());
             }
-            return ml;
+            return label;
         }
 
         /// <summary>

@@ -44,10 +44,10 @@ namespace GalveLix.Models.DataTemplates
         /// </summary>
         public DocumentViewCell()
         {
-            // 1). Find parent category
+            // Find parent category
             GetParentCategoryReference();
 
-            // 2). Create Layout
+            // Create layout
             mainContainer = CreateMainContainerAbs();
 
             // The icon, title and background steps read categoryReference, so it must be set
@@ -159,7 +159,7 @@ namespace GalveLix.Models.DataTemplates
 
         private void CreateBackgroundImageHolder()
         {
-            var image = new CachedImage
+            backgroundImage = new CachedImage
             {
                 Aspect = Aspect.Fill,
                 HorizontalOptions = LayoutOptions.Fill,
@@ -172,8 +172,6 @@ namespace GalveLix.Models.DataTemplates
                 Source = "",
                 BackgroundColor = Color.Transparent
             };
-
-            backgroundImage = image;
         }
 
         private MultiLineLabel CreateTitleLabel()
