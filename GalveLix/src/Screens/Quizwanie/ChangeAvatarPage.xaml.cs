@@ -21,7 +21,7 @@ namespace GalveLix.Screens.Quizwanie
         /// <summary>
         /// Null until the first successful load.
         /// </summary>
-        UserAvatar[] womenType, menType;
+        UserAvatar[] femaleAvatars, maleAvatars;
 
         public ChangeAvatarPage ()
         {
@@ -113,19 +113,19 @@ namespace GalveLix.Screens.Quizwanie
         {
             // Wraps the index at both ends, so with 3 avatars 3 becomes 0 and -1 becomes 2. Before
             // the sets load both arrays are null, so nothing changes.
-            if (selectedType == QuizAvatarType.Male && menType != null) {
-                if (selectedIndex >= menType.Length)
+            if (selectedType == QuizAvatarType.Male && maleAvatars != null) {
+                if (selectedIndex >= maleAvatars.Length)
                     selectedIndex = 0;
                 else if (selectedIndex < 0)
-                    selectedIndex = menType.Length - 1;
-                selectedAvatar = menType [selectedIndex];
+                    selectedIndex = maleAvatars.Length - 1;
+                selectedAvatar = maleAvatars [selectedIndex];
             }
-            else if (womenType != null) {
-                if (selectedIndex >= womenType.Length)
+            else if (femaleAvatars != null) {
+                if (selectedIndex >= femaleAvatars.Length)
                     selectedIndex = 0;
                 else if (selectedIndex < 0)
-                    selectedIndex = womenType.Length - 1;
-                selectedAvatar = womenType [selectedIndex];
+                    selectedIndex = femaleAvatars.Length - 1;
+                selectedAvatar = femaleAvatars [selectedIndex];
             }
             UpdateView ();
         }
@@ -145,15 +145,15 @@ namespace GalveLix.Screens.Quizwanie
             ApiHelper.GetQuizUserAvatars ((isSuccess, response) => {
                 if (isSuccess) {
                     var avatars = response as List<UserAvatar>;
-                    menType = avatars.Where (a => a.Type == QuizAvatarType.Male).ToArray ();
-                    womenType = avatars.Where (a => a.Type == QuizAvatarType.Female).ToArray ();
+                    maleAvatars = avatars.Where (a => a.Type == QuizAvatarType.Male).ToArray ();
+                    femaleAvatars = avatars.Where (a => a.Type == QuizAvatarType.Female).ToArray ();
 
                     // A saved avatar that the server no longer lists starts from the first male one.
                     if (avatars.Any (a => QuizHelper.User.AvatarId == a.Id)) {
                         selectedAvatar = avatars.First (a => QuizHelper.User.AvatarId == a.Id);
                         // The index is the position within the avatar's own gender set, not the
                         // combined list, so the arrows continue from the saved avatar.
-                        selectedIndex = (selectedAvatar.Type == QuizAvatarType.Male ? menType.ToList ().IndexOf (selectedAvatar) : womenType.ToList ().IndexOf (selectedAvatar));
+                        selectedIndex = (selectedAvatar.Type == QuizAvatarType.Male ? maleAvatars.ToList ().IndexOf (selectedAvatar) : femaleAvatars.ToList ().IndexOf (selectedAvatar));
                         
                         // Must follow the index assignment, because SetAvatar reloads
                         // selectedAvatar from the array at selectedIndex.

@@ -71,8 +71,7 @@ namespace GalveLix.Screens.Quizwanie
         private void OnPlayRandomTapped()
         {
             AudioHelper.Play(AudioHelper.SoundEffects.DefaultButton);
-            QuizFindChallengePopup quizFindChallengePopup = new QuizFindChallengePopup(parent);
-            quizFindChallengePopup.Show(false);
+            new QuizFindChallengePopup(parent).Show(false);
         }
 
         private void OnPlayBotTapped()
@@ -191,7 +190,7 @@ namespace GalveLix.Screens.Quizwanie
                             }, delegate
                             {
                                 RefreshGame();
-                            }, null);
+                            });
                         }
                     }
                 });
@@ -202,10 +201,9 @@ namespace GalveLix.Screens.Quizwanie
         {
             ApiHelper.GetPlayWithBotChallenge(QuizHelper.QuizGameId, delegate (bool isSuccess, object response)
             {
-                Challenge challenge;
                 if (isSuccess)
                 {
-                    challenge = (response as Challenge);
+                    var challenge = response as Challenge;
                     if (challenge != null)
                     {
                         Device.BeginInvokeOnMainThread(async delegate
@@ -239,7 +237,7 @@ namespace GalveLix.Screens.Quizwanie
                     }, delegate
                     {
                         PlayWithBot();
-                    }, null);
+                    });
                 }
             });
         }

@@ -13,7 +13,7 @@ namespace GalveLix.Screens.Quizwanie
 {
     public partial class RankingView : ContentView
     {
-        private sealed partial class GlobalRankingItemTemplate
+        private sealed class GlobalRankingItemTemplate
         {
 		internal RankingView root;
 		internal object[] parentValues;
@@ -24,52 +24,52 @@ namespace GalveLix.Screens.Quizwanie
 		/// </summary>
 		internal object LoadDataTemplate() 
 		{ 
-			var __cell = new ViewCell();
+			var cell = new ViewCell();
 			var userPosition = new Label();
-			var __content = new Grid();
-			var __frame2 = new CustomFrame();
-			var __frame1 = new Frame();
-			var __content2 = new Grid();
-			var checkImage = new CachedImage();
-			var __content4 = new StackLayout();
+			var columnsGrid = new Grid();
+			var outlineFrame = new CustomFrame();
+			var innerFrame = new Frame();
+			var rowGrid = new Grid();
+			var starImage = new CachedImage();
+			var nameStack = new StackLayout();
 			var lblUsername = new Label();
 			var lblStoreName = new Label();
-			var label = new Label();
+			var pointsLabel = new Label();
 			var nameScope = new NameScope();
 			// The cell gets its own name scope so every row can register "userPosition" without
 			// the names colliding across rows.
-			NameScope.SetNameScope(__cell, nameScope);
+			NameScope.SetNameScope(cell, nameScope);
 			((INameScope)nameScope).RegisterName("userPosition", userPosition);
 			// StyleId is filled from the registered name only when nothing else has already set
 			// it.
 			if (userPosition.StyleId == null)
 				userPosition.StyleId = "userPosition";
-			__content2.Padding = new Thickness (2);
-			__frame2.HasShadow = false;
-			__frame2.SetValue (Grid.RowProperty, 0);
-			__frame2.CornerRadius = 14f;
+			rowGrid.Padding = new Thickness (2);
+			outlineFrame.HasShadow = false;
+			outlineFrame.SetValue (Grid.RowProperty, 0);
+			outlineFrame.CornerRadius = 14f;
 			// Outline, inner background, position colour and restaurant-name colour all bind to
 			// UserId and use converters, which is how the signed-in user's row gets its own
 			// styling.
-			__frame2.SetBinding (Frame.OutlineColorProperty, new Binding ("UserId", BindingMode.Default, FindConverter ("rocuInvert")));
-			__frame2.BackgroundColor = Color.Transparent;
-			__frame2.HorizontalOptions = LayoutOptions.FillAndExpand;
-			__frame2.Margin = new Thickness (0, 2);
-			__frame2.Padding = new Thickness (0);
-			__frame1.HasShadow = false;
-			__frame1.CornerRadius = 14f;
-			__frame1.Padding = new Thickness (0);
-			__frame1.SetBinding (VisualElement.BackgroundColorProperty, new Binding ("UserId", BindingMode.Default, FindConverter ("rccuInvert")));
-			__content.Padding = new Thickness (16, 0);
-			__content.VerticalOptions = LayoutOptions.CenterAndExpand;
-			__content.HorizontalOptions = LayoutOptions.FillAndExpand;
+			outlineFrame.SetBinding (Frame.OutlineColorProperty, new Binding ("UserId", BindingMode.Default, FindConverter ("rocuInvert")));
+			outlineFrame.BackgroundColor = Color.Transparent;
+			outlineFrame.HorizontalOptions = LayoutOptions.FillAndExpand;
+			outlineFrame.Margin = new Thickness (0, 2);
+			outlineFrame.Padding = new Thickness (0);
+			innerFrame.HasShadow = false;
+			innerFrame.CornerRadius = 14f;
+			innerFrame.Padding = new Thickness (0);
+			innerFrame.SetBinding (VisualElement.BackgroundColorProperty, new Binding ("UserId", BindingMode.Default, FindConverter ("rccuInvert")));
+			columnsGrid.Padding = new Thickness (16, 0);
+			columnsGrid.VerticalOptions = LayoutOptions.CenterAndExpand;
+			columnsGrid.HorizontalOptions = LayoutOptions.FillAndExpand;
 			// Auto, star, auto, auto: the name block takes whatever width is left, so long
 			// nicknames and restaurant names are tail-truncated while position, star and points
 			// keep their full width.
-			__content.ColumnDefinitions.Add(new ColumnDefinition {Width = GridLength.Auto});
-			__content.ColumnDefinitions.Add(new ColumnDefinition {Width = new GridLength (1, GridUnitType.Star)});
-			__content.ColumnDefinitions.Add(new ColumnDefinition {Width = GridLength.Auto});
-			__content.ColumnDefinitions.Add(new ColumnDefinition {Width = GridLength.Auto});
+			columnsGrid.ColumnDefinitions.Add(new ColumnDefinition {Width = GridLength.Auto});
+			columnsGrid.ColumnDefinitions.Add(new ColumnDefinition {Width = new GridLength (1, GridUnitType.Star)});
+			columnsGrid.ColumnDefinitions.Add(new ColumnDefinition {Width = GridLength.Auto});
+			columnsGrid.ColumnDefinitions.Add(new ColumnDefinition {Width = GridLength.Auto});
 			userPosition.SetValue (Grid.ColumnProperty, 0);
 			userPosition.Margin = new Thickness (0, 0, 12, 0);
 			userPosition.FontFamily = ThemeHelper.QuizBoldFont;
@@ -82,18 +82,18 @@ namespace GalveLix.Screens.Quizwanie
 			userPosition.LineBreakMode = LineBreakMode.NoWrap;
 			userPosition.HorizontalTextAlignment = TextAlignment.Start;
 			userPosition.VerticalTextAlignment = TextAlignment.Center;
-			__content.Children.Add (userPosition);
-			__content4.SetValue (Grid.ColumnProperty, 1);
-			__content4.HorizontalOptions = LayoutOptions.FillAndExpand;
-			__content4.VerticalOptions = LayoutOptions.Center;
-			__content4.Spacing = 0;
-			__content4.Margin = new Thickness (4);
+			columnsGrid.Children.Add (userPosition);
+			nameStack.SetValue (Grid.ColumnProperty, 1);
+			nameStack.HorizontalOptions = LayoutOptions.FillAndExpand;
+			nameStack.VerticalOptions = LayoutOptions.Center;
+			nameStack.Spacing = 0;
+			nameStack.Margin = new Thickness (4);
 			lblUsername.HorizontalOptions = LayoutOptions.Start;
 			lblUsername.FontFamily = ThemeHelper.QuizBoldFont;
 			lblUsername.TextColor = Color.White;
 			lblUsername.SetBinding (Label.TextProperty, new Binding ("Nickname"));
 			lblUsername.LineBreakMode = LineBreakMode.TailTruncation;
-			__content4.Children.Add (lblUsername);
+			nameStack.Children.Add (lblUsername);
 			lblStoreName.HorizontalOptions = LayoutOptions.Start;
 			lblStoreName.FontFamily = ThemeHelper.QuizFont;
 			lblStoreName.SetBinding (Label.TextColorProperty, new Binding ("UserId", BindingMode.Default, FindConverter ("rpcuInvert")));
@@ -102,36 +102,36 @@ namespace GalveLix.Screens.Quizwanie
 			// The restaurant line is shown or hidden through a converter on RestaurantName, so
 			// rows without a restaurant can show only the nickname.
 			lblStoreName.SetBinding (VisualElement.IsVisibleProperty, new Binding ("RestaurantName", BindingMode.Default, FindConverter ("StringNullOrEmptyBoolConverter")));
-			__content4.Children.Add (lblStoreName);
-			__content.Children.Add (__content4);
-			checkImage.SetValue (Grid.ColumnProperty, 2);
-			checkImage.HeightRequest = 16;
+			nameStack.Children.Add (lblStoreName);
+			columnsGrid.Children.Add (nameStack);
+			starImage.SetValue (Grid.ColumnProperty, 2);
+			starImage.HeightRequest = 16;
 			// Downsampling decodes the star at its 16-unit view height instead of at the size of
 			// the source file.
-			checkImage.DownsampleToViewSize = true;
-			checkImage.BackgroundColor = Color.Transparent;
-			checkImage.VerticalOptions = LayoutOptions.Center;
-			checkImage.HorizontalOptions = LayoutOptions.EndAndExpand;
-			checkImage.Source = ImageSource.FromFile ("ic_star_green");
-			__content.Children.Add (checkImage);
-			label.SetValue (Grid.ColumnProperty, 3);
-			label.HorizontalOptions = LayoutOptions.FillAndExpand;
-			label.HorizontalTextAlignment = TextAlignment.End;
-			label.FontFamily = ThemeHelper.QuizBoldFont;
-			label.FontAttributes = FontAttributes.Bold;
-			label.TextColor = Color.White;
-			label.SetBinding (Label.TextProperty, new Binding ("Points"));
-			label.LineBreakMode = LineBreakMode.NoWrap;
-			label.VerticalTextAlignment = TextAlignment.Center;
-			label.VerticalOptions = LayoutOptions.Center;
-			__content.Children.Add (label);
+			starImage.DownsampleToViewSize = true;
+			starImage.BackgroundColor = Color.Transparent;
+			starImage.VerticalOptions = LayoutOptions.Center;
+			starImage.HorizontalOptions = LayoutOptions.EndAndExpand;
+			starImage.Source = ImageSource.FromFile ("ic_star_green");
+			columnsGrid.Children.Add (starImage);
+			pointsLabel.SetValue (Grid.ColumnProperty, 3);
+			pointsLabel.HorizontalOptions = LayoutOptions.FillAndExpand;
+			pointsLabel.HorizontalTextAlignment = TextAlignment.End;
+			pointsLabel.FontFamily = ThemeHelper.QuizBoldFont;
+			pointsLabel.FontAttributes = FontAttributes.Bold;
+			pointsLabel.TextColor = Color.White;
+			pointsLabel.SetBinding (Label.TextProperty, new Binding ("Points"));
+			pointsLabel.LineBreakMode = LineBreakMode.NoWrap;
+			pointsLabel.VerticalTextAlignment = TextAlignment.Center;
+			pointsLabel.VerticalOptions = LayoutOptions.Center;
+			columnsGrid.Children.Add (pointsLabel);
 			// The frames are nested so the outer one draws the outline and the inner one the
 			// filled background, both with a corner radius of 14.
-			__frame1.Content = __content;
-			__frame2.Content = __frame1;
-			__content2.Children.Add (__frame2);
-			__cell.View = __content2; 
-			return __cell;
+			innerFrame.Content = columnsGrid;
+			outlineFrame.Content = innerFrame;
+			rowGrid.Children.Add (outlineFrame);
+			cell.View = rowGrid; 
+			return cell;
 		}
 
 		/// <summary>

@@ -76,7 +76,7 @@ namespace GalveLix.Screens.Quizwanie
         }
 
         /// <summary>
-        /// One restaurant row: position, name and total points, in the global rows' colours.
+        /// One restaurant row: position, name and total points.
         /// </summary>
         private sealed class RestaurantsRankingItemTemplate
         {

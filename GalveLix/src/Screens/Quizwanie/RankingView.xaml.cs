@@ -21,9 +21,8 @@ namespace GalveLix.Screens.Quizwanie
         }
 
         /// <summary>
-        /// Order matters: Resources is assigned before any child is built, and the tab buttons,
-        /// containers and lists are fields that the item templates reach back to through root and
-        /// parentValues.
+        /// Order matters: Resources is assigned before any child is built, because the global
+        /// ranking rows look their converters up in the Resources of the elements in parentValues.
         /// </summary>
         private void InitializeComponent()
         {
