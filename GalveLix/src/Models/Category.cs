@@ -14,7 +14,7 @@ namespace GalveLix.Models
   /// </summary>
   public class Category : ObservableObject
   {
-    #region Constan
+    #region Constants
 
     /// <summary>
     /// Id given to the wrapper built by the list constructor. It is static and shared by every
@@ -22,7 +22,7 @@ namespace GalveLix.Models
     /// </summary>
     public static volatile int PARENT_CATEGORY_ID = -1;
 
-    #endregion Constan
+    #endregion Constants
 
     public int Id { get; set; }
 
@@ -239,8 +239,8 @@ namespace GalveLix.Models
     public bool IsDocumentFontUnderline;
 
     /// <summary>
-    /// Filled by the DocumentBackgroundColor setter. One assignment sets either the gradient array
-    /// or the single color.
+    /// Filled by the DocumentBackgroundColor setter. A gradient sets the array and makes the single
+    /// color Transparent; a single color sets only the color.
     /// </summary>
     public Color DocumentDefaultBackgroundColor;
     public Color[] DocumentDefaultBackgroundColors;
